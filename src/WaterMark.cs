@@ -80,7 +80,7 @@ namespace WaterMarkAlrano
                     pdfPageContent.SetGState(gState);
 
                     pdfPageContent.BeginText();
-                    pdfPageContent.SetColorFill(iTextSharp.text.Color.LIGHT_GRAY);
+                    pdfPageContent.SetColorFill(iTextSharp.text.BaseColor.LightGray);
                     pdfPageContent.SetFontAndSize(baseFont, fontSize);
                     pdfPageContent.SetTextMatrix(0, 0);
                     // Draws the text centred on the page and rotated 45 degrees.
@@ -492,17 +492,15 @@ namespace WaterMarkAlrano
                 }
 
                 //删除文字水印文本
-                try
+                foreach (Microsoft.Office.Interop.PowerPoint.Slide item in pptPresentation.Slides)
                 {
-                    // The first slide without the named shape throws and ends the loop, so old
-                    // watermarks on later slides stay.
-                    foreach (Microsoft.Office.Interop.PowerPoint.Slide item in pptPresentation.Slides)
+                    try
                     {
                         item.Shapes[objectName].Delete();
                     }
-                }
-                catch
-                {
+                    catch
+                    {
+                    }
                 }
 
                 foreach (Microsoft.Office.Interop.PowerPoint.Slide pptSlide in pptPresentation.Slides)
@@ -726,15 +724,15 @@ namespace WaterMarkAlrano
 
                 //删除文字水印文本
                 string objectName = "PowerPlusWaterMarkObject1";
-                try
+                foreach (Microsoft.Office.Interop.PowerPoint.Slide item in pptPresentation.Slides)
                 {
-                    foreach (Microsoft.Office.Interop.PowerPoint.Slide item in pptPresentation.Slides)
+                    try
                     {
                         item.Shapes[objectName].Delete();
                     }
-                }
-                catch
-                {
+                    catch
+                    {
+                    }
                 }
 
                 foreach (Microsoft.Office.Interop.PowerPoint.Slide pptSlide in pptPresentation.Slides)
