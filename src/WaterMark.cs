@@ -157,6 +157,8 @@ namespace WaterMarkAlrano
                 // Ticks in the name keep concurrent or repeated runs from sharing one temp file.
                 tempPicPath = Path.GetTempPath() + "AlranoWaterMarkTextPic" + System.DateTime.Now.Ticks.ToString() + ".png";
                 image.Save(tempPicPath, System.Drawing.Imaging.ImageFormat.Png);
+                image.Dispose();
+                font.Dispose();
                 // Set only after the save succeeds, so cleanup never deletes a file this call did
                 // not write.
                 tempPicCreatd = true;
@@ -273,6 +275,7 @@ namespace WaterMarkAlrano
             {
                 while (count > 0)
                 {
+                    font.Dispose();
                     font = new System.Drawing.Font(fontName, fontSizeResult);
                     //Font 的大小对应像素值
                     size = TextRenderer.MeasureText(text, font);
@@ -296,14 +299,17 @@ namespace WaterMarkAlrano
                     // returned size is the largest tried that does not exceed the width.
                     if (TextRenderer.MeasureText(text, font1).Width * 72 / PixelsPerXLogicalInch > width)
                     {
+                        font1.Dispose();
                         fontSizeResult = fontSizeResult - 1;
                         break;
                     }
+                    font1.Dispose();
                     fontSizeResult = fontSizeResult + 1;
                     count = count - 1;
                 }
             }
 
+            font.Dispose();
             return fontSizeResult;
         }
 
@@ -330,6 +336,8 @@ namespace WaterMarkAlrano
             g.DrawString(text, font, textBrush, ((int)width - sizef.Width) / 2, ((int)height - sizef.Height) / 2);
 
             g.Save();
+            textBrush.Dispose();
+            g.Dispose();
 
             return img;
         }
@@ -387,6 +395,8 @@ namespace WaterMarkAlrano
                 //这里先保存图片，再将图片设置为每页的背景
                 tempPicPath = Path.GetTempPath() + "AlranoWaterMarkTextPic" + System.DateTime.Now.Ticks.ToString() + ".png";
                 image.Save(tempPicPath, System.Drawing.Imaging.ImageFormat.Png);
+                image.Dispose();
+                font.Dispose();
                 tempPicCreatd = true;
 
                 foreach (Microsoft.Office.Interop.Excel.Worksheet item in excelWorkBook.Worksheets)
@@ -409,6 +419,15 @@ namespace WaterMarkAlrano
 
                 excelApp.Quit();
                 excelObjectCreated = false;
+
+                try
+                {
+                    File.Delete(tempPicPath);
+                    tempPicCreatd = false;
+                }
+                catch
+                {
+                }
             }
             catch (Exception ex)
             {
@@ -478,7 +497,9 @@ namespace WaterMarkAlrano
                 float fontSize = GetFontSize(pptPresentation.PageSetup.SlideHeight, waterMarkName, "宋体", pptPresentation.PageSetup.SlideWidth / 2 / waterMarkName.Length);
 
                 //计算文字水印占Ppt页面中的每一个幻灯片的像素数
-                Size size = TextRenderer.MeasureText(waterMarkName, new System.Drawing.Font("宋体", fontSize));
+                System.Drawing.Font font = new System.Drawing.Font("宋体", fontSize);
+                Size size = TextRenderer.MeasureText(waterMarkName, font);
+                font.Dispose();
 
                 //找出系统分辨率每英寸像素数是多少的
                 int pixelsPreXInch = 0;

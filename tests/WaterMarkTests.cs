@@ -137,6 +137,7 @@ public class WaterMarkTests
     public void ExcelText_SetsTextPictureAsEverySheetBackground()
     {
         byte[] input = File.ReadAllBytes(Input("book.xlsx"));
+        string[] before = Directory.GetFiles(Path.GetTempPath(), "AlranoWaterMarkTextPic*");
 
         waterMark.AddExcelWatermarkText(Input("book.xlsx"), Output("out.xlsx"), "机密 CONFIDENTIAL");
 
@@ -149,6 +150,7 @@ public class WaterMarkTests
             }
         }
         Assert.Equal(input, File.ReadAllBytes(Input("book.xlsx")));
+        Assert.Equal(before, Directory.GetFiles(Path.GetTempPath(), "AlranoWaterMarkTextPic*"));
     }
 
     [Fact]
@@ -176,10 +178,9 @@ public class WaterMarkTests
     private static List<P.Shape> Watermarks(SlidePart slide) =>
         slide.Slide.CommonSlideData.ShapeTree.Elements<P.Shape>().Where(shape => shape.NonVisualShapeProperties.NonVisualDrawingProperties.Name == ObjectName).ToList();
 
-    [Fact]
-    public void PptText_LeavesOneWatermarkBehindEverySlide()
+    // A deck with an earlier text watermark on the second slide only.
+    private string OldWatermarkOnSecondSlide()
     {
-        // An earlier watermark on the second slide only.
         waterMark.AddPptWatermarkText(Input("deck.pptx"), Output("old.pptx"), "old");
         using (PresentationDocument document = PresentationDocument.Open(Output("old.pptx"), true))
         {
@@ -187,8 +188,13 @@ public class WaterMarkTests
             SlidePart first = (SlidePart)presentation.GetPartById(presentation.Presentation.SlideIdList.GetFirstChild<P.SlideId>().RelationshipId);
             Watermarks(first).ForEach(shape => shape.Remove());
         }
+        return Output("old.pptx");
+    }
 
-        waterMark.AddPptWatermarkText(Output("old.pptx"), Output("out.pptx"), "机密 CONFIDENTIAL");
+    [Fact]
+    public void PptText_LeavesOneWatermarkBehindEverySlide()
+    {
+        waterMark.AddPptWatermarkText(OldWatermarkOnSecondSlide(), Output("out.pptx"), "机密 CONFIDENTIAL");
 
         EachSlide(Output("out.pptx"), slide =>
         {
@@ -202,9 +208,7 @@ public class WaterMarkTests
     [Fact]
     public void PptPicture_SetsTiledPictureBackgroundAndRemovesTextWatermark()
     {
-        waterMark.AddPptWatermarkText(Input("deck.pptx"), Output("text.pptx"), "old");
-
-        waterMark.AddPptWatermarkPicture(Output("text.pptx"), Output("out.pptx"), Input("logo.png"));
+        waterMark.AddPptWatermarkPicture(OldWatermarkOnSecondSlide(), Output("out.pptx"), Input("logo.png"));
 
         EachSlide(Output("out.pptx"), slide =>
         {
