@@ -480,7 +480,7 @@ namespace WaterMarkAlrano
             }
 
             bool pptObjectCreated = false;
-            bool pptApplicationOpened = false;
+            bool pptPresentationOpened = false;
             Microsoft.Office.Interop.PowerPoint.Application pptApp = new Microsoft.Office.Interop.PowerPoint.Application();
             pptObjectCreated = true;
 
@@ -489,7 +489,7 @@ namespace WaterMarkAlrano
             {
                 // Opened read-only and without a window; changes are kept only through SaveAs.
                 pptPresentation = pptApp.Presentations.Open(inputFilePath, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
-                pptApplicationOpened = true;
+                pptPresentationOpened = true;
 
                 //文字水印文本框的名称
                 string objectName = "PowerPlusWaterMarkObject1";
@@ -560,7 +560,7 @@ namespace WaterMarkAlrano
 
                 pptPresentation.SaveAs(outputFilePath, Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                 pptPresentation.Close();
-                pptApplicationOpened = false;
+                pptPresentationOpened = false;
 
                 pptApp.Quit();
                 pptObjectCreated = false;
@@ -570,10 +570,10 @@ namespace WaterMarkAlrano
             {
                 try
                 {
-                    if (pptApplicationOpened)
+                    if (pptPresentationOpened)
                     {
                         pptPresentation.Close();
-                        pptApplicationOpened = false;
+                        pptPresentationOpened = false;
                     }
                 }
                 catch
@@ -733,7 +733,7 @@ namespace WaterMarkAlrano
         public void AddPptWatermarkPicture(string inputFilePath, string outputFilePath, string picName)
         {
             bool pptObjectCreated = false;
-            bool pptApplicationOpened = false;
+            bool pptPresentationOpened = false;
             Microsoft.Office.Interop.PowerPoint.Application pptApp = new Microsoft.Office.Interop.PowerPoint.Application();
             pptObjectCreated = true;
 
@@ -741,7 +741,7 @@ namespace WaterMarkAlrano
             try
             {
                 pptPresentation = pptApp.Presentations.Open(inputFilePath, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
-                pptApplicationOpened = true;
+                pptPresentationOpened = true;
 
                 //删除文字水印文本
                 string objectName = "PowerPlusWaterMarkObject1";
@@ -768,7 +768,7 @@ namespace WaterMarkAlrano
 
                 pptPresentation.SaveAs(outputFilePath, Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                 pptPresentation.Close();
-                pptApplicationOpened = false;
+                pptPresentationOpened = false;
 
                 pptApp.Quit();
                 pptObjectCreated = false;
@@ -778,10 +778,10 @@ namespace WaterMarkAlrano
             {
                 try
                 {
-                    if (pptApplicationOpened)
+                    if (pptPresentationOpened)
                     {
                         pptPresentation.Close();
-                        pptApplicationOpened = false;
+                        pptPresentationOpened = false;
                     }
                 }
                 catch
