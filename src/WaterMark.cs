@@ -148,9 +148,9 @@ namespace WaterMarkAlrano
                         pixelsPreXInch = int.Parse(item.Properties["PixelsPerXLogicalInch"].Value.ToString());
                     }
                 }
-                float pdfPage_dpix = pictureWidth * 72 / pixelsPreXInch;
+                float pictureWidthInPoints = pictureWidth * 72 / pixelsPreXInch;
                 //显示的文字的字体大小
-                float fontSize = GetFontSize(pdfPage_dpix - 60, waterMarkName, "宋体", (pdfPage_dpix - 60) / waterMarkName.Length);
+                float fontSize = GetFontSize(pictureWidthInPoints - 60, waterMarkName, "宋体", (pictureWidthInPoints - 60) / waterMarkName.Length);
                 System.Drawing.Font font = new System.Drawing.Font("宋体", fontSize);
                 System.Drawing.Image image = DrawText(waterMarkName, font, System.Drawing.Color.LightGray, System.Drawing.Color.Empty, pictureWidth, pictureHeight);
 
@@ -385,10 +385,10 @@ namespace WaterMarkAlrano
                 float pictureWidth = 1000f;
                 float pictureHeight = pictureWidth;
 
-                float excelSheet_dpix = pictureWidth * 72 / pixelsPreXInch;
+                float pictureWidthInPoints = pictureWidth * 72 / pixelsPreXInch;
 
                 //显示的文字的字体大小
-                float fontSize = GetFontSize(excelSheet_dpix, waterMarkName, "宋体", (excelSheet_dpix - 20) / waterMarkName.Length);
+                float fontSize = GetFontSize(pictureWidthInPoints, waterMarkName, "宋体", (pictureWidthInPoints - 20) / waterMarkName.Length);
                 System.Drawing.Font font = new System.Drawing.Font("宋体", fontSize);
                 // White background because a sheet background picture is tiled and shown opaque.
                 System.Drawing.Image image = DrawText(waterMarkName, font, System.Drawing.Color.LightGray, System.Drawing.Color.White, pictureWidth, pictureHeight);
