@@ -316,7 +316,7 @@ namespace WaterMarkAlrano
         /// <summary>
         /// 旋转45度
         /// </summary>
-        private static System.Drawing.Image DrawText(String text, System.Drawing.Font font, System.Drawing.Color textColor, System.Drawing.Color backColor, double height, double width)
+        private static System.Drawing.Image DrawText(String text, System.Drawing.Font font, System.Drawing.Color textColor, System.Drawing.Color backColor, double width, double height)
         {
             System.Drawing.Image img = new Bitmap((int)width, (int)height);
             Graphics g = Graphics.FromImage(img);
