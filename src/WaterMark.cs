@@ -531,10 +531,10 @@ namespace WaterMarkAlrano
 
                     // Centres the text box on the slide using the measured text size converted to
                     // points.
-                    float picXoffset = (pptPresentation.PageSetup.SlideWidth - size.Width * 72 / pixelsPreXInch) / 2;
-                    float picYoffset = (pptPresentation.PageSetup.SlideHeight - size.Height * 72 / pixelsPreXInch) / 2;
+                    float textBoxLeft = (pptPresentation.PageSetup.SlideWidth - actualWidth) / 2;
+                    float textBoxTop = (pptPresentation.PageSetup.SlideHeight - actualHeight) / 2;
 
-                    Microsoft.Office.Interop.PowerPoint.Shape shape = pptSlide.Shapes.AddTextbox(Microsoft.Office.Core.MsoTextOrientation.msoTextOrientationHorizontal, picXoffset, picYoffset, actualWidth, actualHeight);
+                    Microsoft.Office.Interop.PowerPoint.Shape shape = pptSlide.Shapes.AddTextbox(Microsoft.Office.Core.MsoTextOrientation.msoTextOrientationHorizontal, textBoxLeft, textBoxTop, actualWidth, actualHeight);
                     shape.Name = objectName;
 
                     shape.Line.Visible = MsoTriState.msoFalse;
