@@ -551,7 +551,7 @@ namespace WaterMarkAlrano
                     // Fill colour and transparency are set after the text, making the box
                     // background see-through behind the rotated text.
                     shape.Fill.ForeColor.RGB = ColorTranslator.ToWin32(System.Drawing.Color.Transparent);
-                    shape.Fill.Transparency = float.Parse("0.4");
+                    shape.Fill.Transparency = 0.4f;
                     shape.Rotation = 45.0f;
 
                     // Sends the watermark behind the slide content so it does not cover it.
