@@ -613,17 +613,6 @@ namespace WaterMarkAlrano
                 iTextSharp.text.Image image1 = iTextSharp.text.Image.GetInstance(new FileStream(picName, FileMode.Open, FileAccess.Read));
                 image1.GrayFill = 20;
 
-                //找出系统分辨率每英寸像素数是多少的
-                int pixelsPreXInch = 0;
-                using (ManagementClass managementClass = new System.Management.ManagementClass("Win32_DesktopMonitor"))
-                using (ManagementObjectCollection moc = managementClass.GetInstances())
-                {
-                    foreach (ManagementObject item in moc)
-                    {
-                        pixelsPreXInch = int.Parse(item.Properties["PixelsPerXLogicalInch"].Value.ToString());
-                    }
-                }
-
                 // Shows the picture at a third of its native size, centred using page 1's size.
                 image1.ScaleToFit(image1.Width / 3, image1.Height / 3); //显示的图片的长度显示合理一点
 
