@@ -162,17 +162,17 @@ namespace WaterMarkAlrano
                 // Set only after the save succeeds, so cleanup never deletes a file this call did
                 // not write.
                 tempPicCreatd = true;
-                iTextSharp.text.Image image1 = iTextSharp.text.Image.GetInstance(new FileStream(tempPicPath, FileMode.Open));
-                image1.GrayFill = 20;
+                iTextSharp.text.Image pdfImage = iTextSharp.text.Image.GetInstance(new FileStream(tempPicPath, FileMode.Open));
+                pdfImage.GrayFill = 20;
                 // Undoes the threefold oversize of the bitmap; for a 600 pt wide page the 1800 px
                 // image is shown at 600 units.
-                image1.ScaleToFit(image1.Width / 3, image1.Height / 3); //显示的文字的长度显示合理一点
+                pdfImage.ScaleToFit(pdfImage.Width / 3, pdfImage.Height / 3); //显示的文字的长度显示合理一点
 
                 // Centres the scaled image on page 1's size.
-                float picX = (pageWidth - image1.ScaledWidth) / 2;
-                float picY = (pageHeigth - image1.ScaledHeight) / 2;
+                float picX = (pageWidth - pdfImage.ScaledWidth) / 2;
+                float picY = (pageHeigth - pdfImage.ScaledHeight) / 2;
 
-                image1.SetAbsolutePosition(picX, picY);
+                pdfImage.SetAbsolutePosition(picX, picY);
 
                 PdfGState gState = new PdfGState();
 
@@ -185,7 +185,7 @@ namespace WaterMarkAlrano
                     // shared across pages.
                     gState.FillOpacity = 0.15f; //显示的文字的透明度
                     pdfPageContent.SetGState(gState);
-                    pdfPageContent.AddImage(image1);
+                    pdfPageContent.AddImage(pdfImage);
                 }
             }
             catch (Exception ex)
@@ -610,15 +610,15 @@ namespace WaterMarkAlrano
                 float pageHeigth = pageRect.Height;
                 pdfStamper = new PdfStamper(pdfReader, new FileStream(outputFilePath, FileMode.Create));
 
-                iTextSharp.text.Image image1 = iTextSharp.text.Image.GetInstance(new FileStream(picName, FileMode.Open, FileAccess.Read));
-                image1.GrayFill = 20;
+                iTextSharp.text.Image pdfImage = iTextSharp.text.Image.GetInstance(new FileStream(picName, FileMode.Open, FileAccess.Read));
+                pdfImage.GrayFill = 20;
 
                 // Shows the picture at a third of its native size, centred using page 1's size.
-                image1.ScaleToFit(image1.Width / 3, image1.Height / 3); //显示的图片的长度显示合理一点
+                pdfImage.ScaleToFit(pdfImage.Width / 3, pdfImage.Height / 3); //显示的图片的长度显示合理一点
 
-                float picX = (pageWidth - image1.ScaledWidth) / 2;
-                float picY = (pageHeigth - image1.ScaledHeight) / 2;
-                image1.SetAbsolutePosition(picX, picY);
+                float picX = (pageWidth - pdfImage.ScaledWidth) / 2;
+                float picY = (pageHeigth - pdfImage.ScaledHeight) / 2;
+                pdfImage.SetAbsolutePosition(picX, picY);
 
                 PdfGState gState = new PdfGState();
 
@@ -629,7 +629,7 @@ namespace WaterMarkAlrano
                     // Reset before each page because the same state object is reused.
                     gState.FillOpacity = 0.15f; //水印图片显示的透明度
                     pdfPageContent.SetGState(gState);
-                    pdfPageContent.AddImage(image1);
+                    pdfPageContent.AddImage(pdfImage);
                 }
             }
             catch (Exception ex)
