@@ -294,16 +294,16 @@ namespace WaterMarkAlrano
             {
                 while (count > 0)
                 {
-                    System.Drawing.Font font1 = new System.Drawing.Font(fontName, fontSizeResult);
+                    System.Drawing.Font trialFont = new System.Drawing.Font(fontName, fontSizeResult);
                     // Grows until the text first overflows, then steps back one point, so the
                     // returned size is the largest tried that does not exceed the width.
-                    if (TextRenderer.MeasureText(text, font1).Width * 72 / PixelsPerXLogicalInch > width)
+                    if (TextRenderer.MeasureText(text, trialFont).Width * 72 / PixelsPerXLogicalInch > width)
                     {
-                        font1.Dispose();
+                        trialFont.Dispose();
                         fontSizeResult = fontSizeResult - 1;
                         break;
                     }
-                    font1.Dispose();
+                    trialFont.Dispose();
                     fontSizeResult = fontSizeResult + 1;
                     count = count - 1;
                 }
